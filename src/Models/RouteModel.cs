@@ -1,0 +1,9 @@
+using System;
+
+namespace GeoWatcher.Models
+{
+    // a route on the map
+    public class RouteModel
+    {
+    }
+}
