@@ -56,6 +56,13 @@ namespace GeoWatcher.Tests
 
         public string Calls { get { lock (calls) return calls.ToString(); } }
 
+        // the calls as printed once they hold the text, or after 5 s
+        public string CallsWith(string text)
+        {
+            for (int tries = 0; tries < 50 && !Calls.Contains(text); tries++) Thread.Sleep(100);
+            return Calls;
+        }
+
         public string Mails()
         {
             var all = new StringBuilder();
