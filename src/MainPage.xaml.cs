@@ -336,6 +336,7 @@ namespace GeoWatcher
             {
                 // come back and check later
                 TimeForAnother = true;
+                internet.Fill = new SolidColorBrush(Colors.Red);
             }
             aliveTestPending = false;
         }

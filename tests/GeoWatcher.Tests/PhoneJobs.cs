@@ -189,8 +189,10 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J07_SendFailsWhenTheServiceCannotBeReached()
+        public void J07_WhenTheServiceStopsTheDotTurnsRedAndSendFails()
         {
+            var service = new TripService();
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(30)).ContinueWith(t => service.Dispose());
             string screen = phone.Run(Permission + """
                 type txtEmailAddress me@example.com
                 key txtEmailAddress Enter
@@ -208,6 +210,9 @@ namespace GeoWatcher.Tests
                 tap Send
                 show
                 tap OK
+                wait 21
+                show
+                wait 21
                 tap commute
                 tap Send
                 wait 3
@@ -216,8 +221,9 @@ namespace GeoWatcher.Tests
             string[] shows = screen.Split("Help.png\n");
             Assert.Contains("btnSendKML: (Send) disabled\n", shows[0]);
             Assert.Contains("ErrorText: A trip must be selected\n", shows[1]);
-            Assert.Contains("ErrorText: Send Failed - Try later\n", shows[2]);
-            Assert.Contains("internet: Red\n", shows[2]);
+            Assert.Contains("internet: Green\n", shows[2]);
+            Assert.Contains("ErrorText: Send Failed - Try later\n", shows[3]);
+            Assert.Contains("internet: Red\n", shows[3]);
         }
 
         [Fact]
