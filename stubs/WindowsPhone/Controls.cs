@@ -23,7 +23,6 @@ namespace System.Windows.Controls
     public class Control : FrameworkElement
     {
         public Brush Foreground { get; set; }
-        public Brush Background { get; set; }
         public FontFamily FontFamily { get; set; }
         public double FontSize { get; set; }
         public bool IsEnabled { get; set; } = true;

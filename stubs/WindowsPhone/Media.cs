@@ -156,8 +156,6 @@ namespace System.Windows.Shapes
     public class Shape : FrameworkElement
     {
         public Brush Fill { get; set; }
-        public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; }
     }
 
     public class Ellipse : Shape { }

@@ -27,7 +27,7 @@ namespace Microsoft.Phone.Controls
         protected internal virtual void OnNavigatedFrom(NavigationEventArgs e) { }
     }
 
-    public class ObscuredEventArgs : EventArgs { public bool IsLocked { get { return true; } } }
+    public class ObscuredEventArgs : EventArgs { }
 
     public class PhoneApplicationFrame : ContentControl
     {
@@ -48,7 +48,7 @@ namespace Microsoft.Phone.Controls
             string pageClass = (string)xaml.Root.Attribute(XName.Get("Class", "http://schemas.microsoft.com/winfx/2006/xaml"));
             var page = (PhoneApplicationPage)Activator.CreateInstance(assembly.GetType(pageClass, true));
             Content = page;
-            var e = new NavigationEventArgs(page, source);
+            var e = new NavigationEventArgs();
             Navigated?.Invoke(this, e);
             page.OnNavigatedTo(e);
             page.RaiseLoaded();

@@ -90,8 +90,8 @@ namespace System.Windows
         internal void RaiseLoaded() { Loaded?.Invoke(this, new RoutedEventArgs()); }
     }
 
-    public enum MessageBoxButton { OK, OKCancel }
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxButton { OK }
+    public enum MessageBoxResult { None, OK }
 
     public static class MessageBox
     {
@@ -159,7 +159,7 @@ namespace System.Windows
 
 namespace System.Windows.Input
 {
-    public enum Key { None, Enter, Escape, Back }
+    public enum Key { None, Enter }
 
     public class KeyEventArgs : RoutedEventArgs { public Key Key { get; set; } }
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
@@ -167,7 +167,7 @@ namespace System.Windows.Input
     public class MouseButtonEventArgs : RoutedEventArgs { }
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
 
-    public enum InputScopeNameValue { Default, EmailSmtpAddress, ChineseHalfWidth }
+    public enum InputScopeNameValue { Default, ChineseHalfWidth }
     public class InputScopeName { public InputScopeNameValue NameValue { get; set; } }
     public class InputScope { public IList Names { get; } = new List<InputScopeName>(); }
 }
@@ -193,12 +193,7 @@ namespace System.Windows.Threading
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
-    }
+    public class NavigationEventArgs : EventArgs { }
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
 }
 
