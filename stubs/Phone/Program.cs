@@ -81,16 +81,19 @@ namespace Phone
                         }
                         break;
                     case "tap":
+                        Arg(words, 1);
                         Tap(line.Split(' ', 2)[1]);
                         break;
                     case "type":
-                        Find<TextBox>(words[1]).Text = line.Split(' ', 3).Length > 2 ? line.Split(' ', 3)[2] : "";
+                        Find<TextBox>(Arg(words, 1)).Text = line.Split(' ', 3).Length > 2 ? line.Split(' ', 3)[2] : "";
                         break;
                     case "key":
-                        Find<FrameworkElement>(words[1]).RaiseKeyDown(Enum.Parse<Key>(words[2]));
+                        Key key;
+                        if (!Enum.TryParse(Arg(words, 2), out key)) throw new PhoneException("no key " + words[2]);
+                        Find<FrameworkElement>(words[1]).RaiseKeyDown(key);
                         break;
                     case "gps":
-                        if (words[1] == "off") GeoCoordinateWatcher.ReportLocationOff();
+                        if (Arg(words, 1) == "off") GeoCoordinateWatcher.ReportLocationOff();
                         else GeoCoordinateWatcher.ReportFix(Fix(words));
                         break;
                     case "lock":
@@ -112,11 +115,25 @@ namespace Phone
         // gps LAT LON ALT SPEED COURSE [TIME]: speed in m/s, course in degrees, - where unknown
         private static GeoPosition<GeoCoordinate> Fix(string[] words)
         {
+            double[] values = new double[6];
+            DateTimeOffset time = DateTimeOffset.Now;
             if (words.Length < 6) throw new PhoneException("gps LAT LON ALT SPEED COURSE [TIME]");
-            Func<int, double> value = i => words[i] == "-" ? double.NaN : double.Parse(words[i], CultureInfo.InvariantCulture);
-            var location = new GeoCoordinate(value(1), value(2)) { Altitude = value(3), Speed = value(4), Course = value(5) };
-            DateTimeOffset time = words.Length > 6 ? DateTimeOffset.Parse(words[6], CultureInfo.InvariantCulture) : DateTimeOffset.Now;
+            for (int i = 1; i < 6; i++)
+            {
+                if (words[i] == "-") values[i] = double.NaN;
+                else if (!double.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]))
+                    throw new PhoneException("gps: " + words[i] + " is not a number");
+            }
+            if (words.Length > 6 && !DateTimeOffset.TryParse(words[6], CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+                throw new PhoneException("gps: TIME is ISO 8601");
+            var location = new GeoCoordinate(values[1], values[2]) { Altitude = values[3], Speed = values[4], Course = values[5] };
             return new GeoPosition<GeoCoordinate>(time, location);
+        }
+
+        private static string Arg(string[] words, int index)
+        {
+            if (words.Length <= index) throw new PhoneException(words[0] + " needs more words");
+            return words[index];
         }
 
         #region screen
