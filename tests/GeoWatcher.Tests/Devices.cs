@@ -22,6 +22,7 @@ namespace GeoWatcher.Tests
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Phone.dll"));
             if (returning) start.ArgumentList.Add("--return");
             start.Environment["XDG_DATA_HOME"] = Data;
+            start.Environment["LC_ALL"] = "C.UTF-8";    // the screens below are in the invariant number and date formats
             using (Process phone = Process.Start(start))
             {
                 phone.StandardInput.Write(commands.Replace("\r", "") + "\n");

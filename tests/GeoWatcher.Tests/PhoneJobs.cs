@@ -416,7 +416,7 @@ namespace GeoWatcher.Tests
         public void HeadingNamesFollowTheCourse()
         {
             int[] courses = { 0, 10, 11, 35, 36, 55, 56, 80, 81, 100, 101, 125, 126, 145, 146, 170, 171, 190, 191, 215, 216, 235, 236, 260, 261, 280, 281, 305, 306, 325, 326, 350, 351, 359, 360 };
-            string commands = string.Join("\n", courses.Select((c, i) => "gps " + (47 + i * 0.01) + " -122.3 50 1 " + c + "\nshow"));
+            string commands = string.Join("\n", courses.Select((c, i) => FormattableString.Invariant($"gps {47 + i * 0.01} -122.3 50 1 {c}\nshow")));
             string screen = phone.Run(commands + "\ngps 48 -122.3 50 1 -\nshow");
             var names = Regex.Matches(screen, "txtCourse: (.*)\n").Select(m => m.Groups[1].Value);
             Assert.Equal(new[] { "North", "North", "NNE", "NNE", "NE", "NE", "EEN", "EEN", "East", "East", "EES", "EES", "SE", "SE", "SSE", "SSE",
@@ -428,7 +428,7 @@ namespace GeoWatcher.Tests
         public void MovementThresholdStepsWithTheSpeed()
         {
             double[] mph = { 6.9, 7, 14.9, 15, 29.9, 30, 49.9, 50, 99.9, 100, 119.9, 120, 199.9, 200, 399.9, 400 };
-            string commands = string.Join("\n", mph.Select((s, i) => "gps " + (10 + i * 0.1) + " 0 50 " + (s / 2.2369363) + " 0\nshow"));
+            string commands = string.Join("\n", mph.Select((s, i) => FormattableString.Invariant($"gps {10 + i * 0.1} 0 50 {s / 2.2369363} 0\nshow")));
             var thresholds = Regex.Matches(phone.Run(commands), "MT: MT= (.*)\n").Select(m => int.Parse(m.Groups[1].Value));
             Assert.Equal(new[] { 5, 20, 20, 100, 100, 400, 400, 800, 800, 1200, 1200, 2400, 2400, 4800, 4800, 9000 }, thresholds);
         }
