@@ -121,7 +121,6 @@ namespace System.IO.IsolatedStorage
         public object this[string key]
         {
             get { return values[key]; }
-            set { values[key] = value; }
         }
 
         public bool Contains(string key) { return values.ContainsKey(key); }
