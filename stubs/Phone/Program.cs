@@ -112,21 +112,23 @@ namespace Phone
             }
         }
 
-        // gps LAT LON ALT SPEED COURSE [TIME]: speed in m/s, course in degrees, - where unknown
+        // gps LAT LON ALT SPEED COURSE [HACC VACC] [TIME]: speed in m/s, course in degrees, accuracies in meters, - where unknown
         private static GeoPosition<GeoCoordinate> Fix(string[] words)
         {
-            double[] values = new double[6];
+            double[] values = { 0, 0, 0, 0, 0, 0, double.NaN, double.NaN };
+            int numbers = words.Length > 7 ? 8 : 6;
             DateTimeOffset time = DateTimeOffset.Now;
-            if (words.Length < 6) throw new PhoneException("gps LAT LON ALT SPEED COURSE [TIME]");
-            for (int i = 1; i < 6; i++)
+            if (words.Length < 6) throw new PhoneException("gps LAT LON ALT SPEED COURSE [HACC VACC] [TIME]");
+            for (int i = 1; i < numbers; i++)
             {
                 if (words[i] == "-") values[i] = double.NaN;
                 else if (!double.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]))
                     throw new PhoneException("gps: " + words[i] + " is not a number");
             }
-            if (words.Length > 6 && !DateTimeOffset.TryParse(words[6], CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+            if (words.Length > numbers && !DateTimeOffset.TryParse(words[numbers], CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
                 throw new PhoneException("gps: TIME is ISO 8601");
-            var location = new GeoCoordinate(values[1], values[2]) { Altitude = values[3], Speed = values[4], Course = values[5] };
+            var location = new GeoCoordinate(values[1], values[2])
+                { Altitude = values[3], Speed = values[4], Course = values[5], HorizontalAccuracy = values[6], VerticalAccuracy = values[7] };
             return new GeoPosition<GeoCoordinate>(time, location);
         }
 

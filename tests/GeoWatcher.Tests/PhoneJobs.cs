@@ -25,16 +25,17 @@ namespace GeoWatcher.Tests
         [Fact]
         public void J02_GpsReadoutInEnglishUnitsAndDegrees()
         {
-            string screen = phone.Run("gps 47.6 -122.3 50 10 90\nshow\ngps 47.7 -122.3 50 - -\nshow\ngps off\nshow");
+            string screen = phone.Run("gps 47.6 -122.3 50 10 90 10 15\nshow\ngps 47.7 -122.3 50 - -\nshow\ngps off\nshow");
             string[] fix = screen.Split("myPivot");
             Assert.Contains("txtSpeed: 22\ntxtKPHMPH: MPH\n", fix[1]);
             Assert.Contains("indicator1: 22.4\n", fix[1]);
             Assert.Contains("txtLatitude: 47°36\"0'\n", fix[1]);
-            Assert.Contains("txtAltitude: 164.0 feet\ntxtAccuracy: N/A X N/A yards\n", fix[1]);
+            Assert.Contains("txtAltitude: 164.0 feet\ntxtAccuracy: 10.9 X 16.4 yards\n", fix[1]);
             Assert.Contains("GreenArrow: GreenArrow.png turned 90\ntxtCourse: East\n", fix[1]);
             Assert.Contains("blink: Red\nStatusTextBlock: receiving data\nMT: MT= 100\n", fix[1]);
             Assert.Contains("txtSpeed: 0\n", fix[2]);
             Assert.Contains("txtNoMove: not moving\n", fix[2]);
+            Assert.Contains("txtAccuracy: N/A X N/A yards\n", fix[2]);
             Assert.Contains("blink: Black\n", fix[2]);
             Assert.DoesNotContain("txtCourse", fix[2]);
             Assert.Contains("StatusTextBlock: location is unsupported on this device\n", fix[3]);
@@ -386,7 +387,7 @@ namespace GeoWatcher.Tests
             string screen = phone.Run(Permission + """
                 tap Metric
                 tap Decimal
-                gps 47.6 -122.3 50 10 90
+                gps 47.6 -122.3 50 10 90 10 15
                 tap gps
                 show
                 tap record
@@ -406,7 +407,7 @@ namespace GeoWatcher.Tests
             string[] shows = screen.Split("Help.png\n");
             Assert.Contains("indicator1: 36\n", shows[0]);
             Assert.Contains("txtSpeed: 36\ntxtKPHMPH: KPH\ntxtLatitude: 47.6\ntxtLongitude: -122.3\n", shows[0]);
-            Assert.Contains("txtAltitude: 50.0 meters\ntxtAccuracy: N/A X N/A meters\n", shows[0]);
+            Assert.Contains("txtAltitude: 50.0 meters\ntxtAccuracy: 10.0 X 15.0 meters\n", shows[0]);
             Assert.Contains("tbDistance: 111.2 meters\n", shows[1]);
             Assert.Contains("tbDistance: 2.2 kilometers\n", shows[2]);
             Assert.Contains("txtDistance: 1.1 Kilometers\ntxtTime: 1 min, 0 sec\ntxtAvgSpeed: 66.7 KPH\n", shows[3]);
