@@ -153,6 +153,8 @@ namespace Phone
         {
             UIElement visual = element as UIElement;
             if (visual != null && visual.Visibility == Visibility.Collapsed) return shown;
+            // as on the phone, an element one pixel wide or less shows nothing of itself or its content
+            if (element is FrameworkElement && ((FrameworkElement)element).Width <= 1) return shown;
             if (element is RadWindow && !((RadWindow)element).IsOpen) return shown;
             if (element is Pivot)
             {

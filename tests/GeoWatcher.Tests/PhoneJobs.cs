@@ -285,10 +285,14 @@ namespace GeoWatcher.Tests
             Assert.Contains("txtTrial: Trial Run 10 of 10\n", screen);
             Assert.Contains("txtNormalAbout: myTripTracker\n", screen);
 
-            screen = phone.Run("show");
+            screen = phone.Run("show\ntap gps\nshow\ntap Record Trip");
+            string[] shows = screen.Split("myPivot");
             Assert.Contains("txtTrial: Trial Run 11 of 10\n", screen);
             Assert.Contains("myPivot: gps | map | record | trips | settings | [about]\n", screen);
             Assert.Contains("txtExpiredAbout1: The trial period has ended.\ntxtExpiredAbout2: Please buy the full version to continue.\n", screen);
+            Assert.StartsWith(": [gps] | map |", shows[2]);
+            Assert.DoesNotContain("txtSpeed", shows[2]);
+            Assert.EndsWith("phone: nothing to tap named or showing Record Trip\n", screen);
         }
 
         [Fact]
