@@ -44,7 +44,7 @@ namespace GeoWatcher
         private bool ReceiveTripDataPending;
         private bool aliveTestPending;
         private string aliveString = "";
-        private List<RTleg> PendingRTLegs = new List<RTleg>();
+        private ObservableCollection<RTleg> PendingRTLegs = new ObservableCollection<RTleg>();
         int WMovementThreshold = 5;       // tweek to get best updates based on speed
         bool blinkbool = false;
         int deg = 0; int min = 0; int sec = 0;
@@ -99,13 +99,17 @@ namespace GeoWatcher
         {
             adjustForTheme();
 
-            WPService.SimpleTestCompleted += new EventHandler<SimpleTestCompletedEventArgs>(WPService_SimpleTestCompleted);
-            WPService.ProcessTripLockerCompleted += new EventHandler<ProcessTripLockerCompletedEventArgs>(WPService_ProcessTripLockerCompleted);
-            WPService.ReceiveTripDataCompleted += new EventHandler<ReceiveTripDataCompletedEventArgs>(WPService_ReceiveTripDataCompleted);
-            WPService.ReceiveTripDatasCompleted += new EventHandler<ReceiveTripDatasCompletedEventArgs>(WPService_ReceiveTripDatasCompleted);
+            // the page loads again when we come back to it, hook up the service and timer the first time only
+            if (watcher == null)
+            {
+                WPService.SimpleTestCompleted += new EventHandler<SimpleTestCompletedEventArgs>(WPService_SimpleTestCompleted);
+                WPService.ProcessTripLockerCompleted += new EventHandler<ProcessTripLockerCompletedEventArgs>(WPService_ProcessTripLockerCompleted);
+                WPService.ReceiveTripDataCompleted += new EventHandler<ReceiveTripDataCompletedEventArgs>(WPService_ReceiveTripDataCompleted);
+                WPService.ReceiveTripDatasCompleted += new EventHandler<ReceiveTripDatasCompletedEventArgs>(WPService_ReceiveTripDatasCompleted);
 
-            dt.Interval = new TimeSpan(0, 0, 0, 20);
-            dt.Tick += dt_Tick;
+                dt.Interval = new TimeSpan(0, 0, 0, 20);
+                dt.Tick += dt_Tick;
+            }
 
             // adjust pivot to where it was before
             if (GS.settings.Contains("SelectedPivotIndex"))
@@ -221,14 +225,17 @@ namespace GeoWatcher
 
             #endregion
 
-            watcher = new GeoCoordinateWatcher(GeoPositionAccuracy.High);
-            watcher.MovementThreshold = WMovementThreshold;
-            watcher.StatusChanged += watcher_StatusChanged;
-            watcher.PositionChanged += watcher_PositionChanged;
-            watcher.Start();
+            if (watcher == null)    // same here, the watchers we started keep running
+            {
+                watcher = new GeoCoordinateWatcher(GeoPositionAccuracy.High);
+                watcher.MovementThreshold = WMovementThreshold;
+                watcher.StatusChanged += watcher_StatusChanged;
+                watcher.PositionChanged += watcher_PositionChanged;
+                watcher.Start();
 
-            mmWatch = new GeoCoordinateWatcher(GeoPositionAccuracy.High);
-            mmWatch.Start();
+                mmWatch = new GeoCoordinateWatcher(GeoPositionAccuracy.High);
+                mmWatch.Start();
+            }
 
             InstrumentSP.Visibility = Visibility.Visible;
 
@@ -311,7 +318,7 @@ namespace GeoWatcher
                     if ((cbRealTime.IsChecked.GetValueOrDefault() == true) &&
                         TimeForAnother && GS.AreWeTripMarked && GS.QueuedRealTimeLegs.Count > 0)
                     {
-                        ObservableCollection<RTleg> PendingRTLegs = new ObservableCollection<RTleg>();
+                        PendingRTLegs = new ObservableCollection<RTleg>();
                         int TotCount = 0;
                         foreach (RTleg t in GS.QueuedRealTimeLegs)
                         {
@@ -358,6 +365,9 @@ namespace GeoWatcher
             catch (Exception err)
             {
                 DebugLog("ReceiveTripDatasCompleted : " + err.Message);
+                // they didn't get there, put them back in front to go with the next batch
+                for (int i = 0; i < PendingRTLegs.Count; i++) GS.QueuedRealTimeLegs.Insert(i, PendingRTLegs[i]);
+                TimeForAnother = true;
             }
         }
 
@@ -758,6 +768,7 @@ namespace GeoWatcher
         {
             List<string> triplist = new List<string>();
             int cnt = 0;
+            lbTrips.Items.Clear();
             if (!GS.settings.TryGetValue<List<string>>("triplist", out triplist)) return "Can't get triplist";
             foreach (string tr in triplist)
             {
@@ -774,7 +785,8 @@ namespace GeoWatcher
             if (txtTripName.Text.Trim() == "") // if no name give a default
                 txtTripName.Text = System.DateTime.Now.ToShortDateString() + " " + System.DateTime.Now.ToShortTimeString();
 
-            storeTripLocker(txtTripName.Text, GS.myTripLocker);
+            string stored = storeTripLocker(txtTripName.Text, GS.myTripLocker);
+            if (stored != "") { ErrorText.Text = stored; rwError.IsOpen = true; return; }
             GS.myTripLocker = new TripLocker();
             GS.AreWeTripMarked = false;
             btnMarkTrip.Content = "Record Trip";

@@ -182,10 +182,11 @@ namespace System.Windows.Threading
         public TimeSpan Interval { get; set; }
         public event EventHandler Tick;
 
-        // ticks run on the thread that started the timer (the app's UI thread)
+        // ticks run on the thread that started the timer (the app's UI thread); a second Start starts it over
         public void Start()
         {
             SynchronizationContext ui = SynchronizationContext.Current;
+            timer?.Dispose();
             timer = new Timer(state => ui.Post(s => Tick?.Invoke(this, EventArgs.Empty), null), null, Interval, Interval);
         }
     }

@@ -1,6 +1,16 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Device.Location;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls.Maps;
 using Xunit;
 
 namespace GeoWatcher.Tests
@@ -116,6 +126,15 @@ namespace GeoWatcher.Tests
                 tap Save
                 show
                 tap Record Trip
+                gps 47.64 -122.3 50 10 90 2026-12-10T10:04:00Z
+                tap End Trip Recording
+                type txtTripName evening
+                tap Save
+                show
+                tap OK
+                type txtTripName later
+                tap Save
+                tap Record Trip
                 tap End Trip Recording
                 tap Don't Save
                 tap Record Trip
@@ -139,9 +158,10 @@ namespace GeoWatcher.Tests
             Assert.Contains("trail of 4 points\n", shows[3]);
             Assert.Contains("ButtonDelete: (Delete)\nButtonSave: (Save)\n", shows[3]);
             Assert.Contains("btnMarkTrip: (Record Trip)\n", shows[4]);
-            Assert.Contains("Are you sure?\n", shows[5]);
-            Assert.DoesNotContain("ButtonDelete", shows[6]);
-            Assert.Matches("lbTrips: evening \\| .*" + DateTime.Now.Year + ".*\n", shows[7]);
+            Assert.Contains("ErrorText: Duplicate Name\n", shows[5]);
+            Assert.Contains("Are you sure?\n", shows[6]);
+            Assert.DoesNotContain("ButtonDelete", shows[7]);
+            Assert.Matches("lbTrips: evening \\| later \\| .*" + DateTime.Now.Year + ".*\n", shows[8]);
         }
 
         [Fact]
@@ -225,6 +245,47 @@ namespace GeoWatcher.Tests
             Assert.Contains("internet: Green\n", shows[2]);
             Assert.Contains("ErrorText: Send Failed - Try later\n", shows[3]);
             Assert.Contains("internet: Red\n", shows[3]);
+        }
+
+        [Fact]
+        public void J08_LegsThatTheServiceFailsToTakeAreSentAgain()
+        {
+            // a trip service that is alive but takes no legs, at the address of src/ServiceReferences.ClientConfig
+            var calls = new ConcurrentQueue<string>();
+            var service = new HttpListener();
+            service.Prefixes.Add("http://localhost:8731/");
+            service.Start();
+            Task.Run(() =>
+            {
+                byte[] alive = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" +
+                    "<SimpleTestResponse xmlns=\"http://tempuri.org/\"><SimpleTestResult>alive</SimpleTestResult></SimpleTestResponse></s:Body></s:Envelope>");
+                while (true)
+                {
+                    HttpListenerContext call = service.GetContext();
+                    string body = new StreamReader(call.Request.InputStream).ReadToEnd();
+                    calls.Enqueue(body);
+                    if (body.Contains("<SimpleTest ")) { call.Response.ContentType = "text/xml; charset=utf-8"; call.Response.OutputStream.Write(alive); }
+                    else call.Response.StatusCode = 500;
+                    call.Response.Close();
+                }
+            });
+            try
+            {
+                phone.Run(Permission + """
+                    type txtEmailAddress me@example.com
+                    key txtEmailAddress Enter
+                    tap record
+                    tap Real time tracking
+                    tap Yes
+                    tap Record Trip
+                    gps 47.6 -122.3 50 10 90 2026-12-10T10:00:00Z
+                    gps 47.61 -122.3 50 10 0 2026-12-10T10:01:00Z
+                    wait 43
+                    """);
+            }
+            finally { service.Close(); }
+            // sent at the first tick, failed, and sent again at the next
+            Assert.Equal(2, calls.Count(c => c.Contains("<ReceiveTripDatas ") && c.Contains("legnum>1<") && c.Contains("legnum>2<")));
         }
 
         [Fact]
@@ -356,6 +417,33 @@ namespace GeoWatcher.Tests
             Assert.Contains("trail of 3 points\n", shows[1]);
             Assert.Contains("txtTripName2: back again\ntxtDistance: 1.52 Miles\ntxtTime: 2 min, 0 sec\n", shows[2]);
         }
+
+        // the phone loads the page again when the user comes back to it: the trips show once, each fix counts once
+        [Fact]
+        public void J13_ThePageLoadedAgainKeepsOneTripListAndOneGps()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", phone.Data);
+            SynchronizationContext ui = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new NoTicks());
+            try
+            {
+                GS.settings.Remove("triplist");
+                GS.settings.Add("triplist", new List<string> { "morning" });
+                GS.runWhenPhoneLocked = true;
+                var app = new App();
+                app.RootFrame.Navigate(new Uri("/MainPage.xaml", UriKind.Relative));
+                var page = (MainPage)app.RootFrame.Content;
+                page.RaiseLoaded();
+                ((Button)page.FindName("btnMarkTrip")).RaiseClick();
+                GeoCoordinateWatcher.ReportFix(new GeoPosition<GeoCoordinate>(DateTimeOffset.Now, new GeoCoordinate(47.6, -122.3)));
+                Assert.Equal(new object[] { "morning" }, ((ListBox)page.FindName("lbTrips")).Items);
+                Assert.Single(((Map)page.FindName("BingMap")).Children.OfType<MapPolyline>().Single().Locations);
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(ui); }
+        }
+
+        // the page's timer posts its ticks here, and they go nowhere: this test calls no trip service
+        private class NoTicks : SynchronizationContext { public override void Post(SendOrPostCallback d, object state) { } }
 
         [Fact]
         public void J14_TheReadoutPausesUnderTheLockAndTheTrailGrows()
