@@ -271,9 +271,7 @@ namespace GeoWatcher.Tests
             });
             try
             {
-                phone.Run(Permission + """
-                    type txtEmailAddress me@example.com
-                    key txtEmailAddress Enter
+                phone.Run(ServiceJobs.Ready + """
                     tap record
                     tap Real time tracking
                     tap Yes

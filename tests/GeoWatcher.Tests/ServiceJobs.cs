@@ -14,7 +14,7 @@ namespace GeoWatcher.Tests
         public ServiceJobs(TripService service) { this.service = service; }
         public void Dispose() { phone.Dispose(); }
 
-        private const string Ready = """
+        internal const string Ready = """
             tap settings
             tap run when phone is locked
             type txtEmailAddress me@example.com
