@@ -15,7 +15,7 @@ using Xunit;
 
 namespace GeoWatcher.Tests
 {
-    // the jobs of ../shared/DESIGN.md that need no trip service, each run through stubs/Phone as a user would
+    // the jobs that need no trip service, each run through stubs/Phone as a user would
     public class PhoneJobs : IDisposable
     {
         private readonly PhoneRun phone = new PhoneRun();
@@ -24,7 +24,7 @@ namespace GeoWatcher.Tests
         private const string Permission = "tap settings\ntap run when phone is locked\n";
 
         [Fact]
-        public void J01_LaunchCountsTheTrialRunAndStartsTheGps()
+        public void LaunchCountsTheTrialRunAndStartsTheGps()
         {
             string screen = phone.Run("show\ngps 47.6 -122.3 50 10 90\nshow");
             Assert.Contains("myPivot: [gps] | map | record | trips | settings | about\n", screen);
@@ -33,7 +33,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J02_GpsReadoutInEnglishUnitsAndDegrees()
+        public void GpsReadoutInEnglishUnitsAndDegrees()
         {
             string screen = phone.Run("gps 47.6 -122.3 50 10 90 10 15\nshow\ngps 47.7 -122.3 50 - -\nshow\ngps off\nshow");
             string[] fix = screen.Split("myPivot");
@@ -53,7 +53,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J03_MapFollowsTheFixAndZooms()
+        public void MapFollowsTheFixAndZooms()
         {
             string screen = phone.Run("tap map\nshow\ngps 47.6 -122.3 50 10 90\ntap +\ntap +\nshow\ntap -\nshow");
             string[] shows = screen.Split("myPivot");
@@ -63,7 +63,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J04_MarkKeepsThePointAndMeasureShowsTheDistance()
+        public void MarkKeepsThePointAndMeasureShowsTheDistance()
         {
             string screen = phone.Run("""
                 tap record
@@ -96,7 +96,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J05_RecordATripAskingForTheLockPermissionAndSaveIt()
+        public void RecordATripAskingForTheLockPermissionAndSaveIt()
         {
             string screen = phone.Run("""
                 tap record
@@ -165,7 +165,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J06_SavedTripsAreKeptRestoredAndDeleted()
+        public void SavedTripsAreKeptRestoredAndDeleted()
         {
             phone.Run(Permission + """
                 tap record
@@ -210,10 +210,10 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J07_WhenTheServiceStopsTheDotTurnsRedAndSendFails()
+        public void WhenTheServiceStopsTheDotTurnsRedAndSendFails()
         {
             var service = new TripService();
-            System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(30)).ContinueWith(t => service.Dispose());
+            Task.Delay(TimeSpan.FromSeconds(30)).ContinueWith(t => service.Dispose());
             string screen = phone.Run(Permission + """
                 type txtEmailAddress me@example.com
                 key txtEmailAddress Enter
@@ -248,7 +248,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J08_LegsThatTheServiceFailsToTakeAreSentAgain()
+        public void LegsThatTheServiceFailsToTakeAreSentAgain()
         {
             // a trip service that is alive but takes no legs, at the address of src/ServiceReferences.ClientConfig
             var calls = new ConcurrentQueue<string>();
@@ -287,7 +287,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J09_SettingsAreCheckedAndKept()
+        public void SettingsAreCheckedAndKept()
         {
             string screen = phone.Run("""
                 tap settings
@@ -329,7 +329,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J10_AboutOpensTheMarketplaceAndAComment()
+        public void AboutOpensTheMarketplaceAndAComment()
         {
             string screen = phone.Run("tap about\ntap Buy\ntap Send Comment");
             Assert.Contains("MarketplaceDetailTask", screen);
@@ -337,7 +337,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J11_TheEleventhRunIsHeldOnAbout()
+        public void TheEleventhRunIsHeldOnAbout()
         {
             string screen = "";
             for (int run = 1; run <= 10; run++) screen = phone.Run("tap about\nshow");
@@ -355,7 +355,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J12_HelpOpensForTheCurrentPage()
+        public void HelpOpensForTheCurrentPage()
         {
             string screen = phone.Run("""
                 tap Help.png
@@ -386,7 +386,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J13_LeavingAndComingBackKeepsTheRecording()
+        public void LeavingAndComingBackKeepsTheRecording()
         {
             phone.Run(Permission + """
                 tap record
@@ -418,7 +418,7 @@ namespace GeoWatcher.Tests
 
         // the phone loads the page again when the user comes back to it: the trips show once, each fix counts once
         [Fact]
-        public void J13_ThePageLoadedAgainKeepsOneTripListAndOneGps()
+        public void ThePageLoadedAgainKeepsOneTripListAndOneGps()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", phone.Data);
             SynchronizationContext ui = SynchronizationContext.Current;
@@ -444,7 +444,7 @@ namespace GeoWatcher.Tests
         private class NoTicks : SynchronizationContext { public override void Post(SendOrPostCallback d, object state) { } }
 
         [Fact]
-        public void J14_TheReadoutPausesUnderTheLockAndTheTrailGrows()
+        public void TheReadoutPausesUnderTheLockAndTheTrailGrows()
         {
             string screen = phone.Run(Permission + """
                 tap record

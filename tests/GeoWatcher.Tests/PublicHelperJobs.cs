@@ -7,14 +7,14 @@ using Xunit;
 
 namespace GeoWatcher.Tests
 {
-    // J16: the page's public helpers, called directly
+    // the page's public helpers, called directly
     public class PublicHelperJobs : IDisposable
     {
         private readonly string data = Directory.CreateTempSubdirectory("phone").FullName;
         public void Dispose() { Directory.Delete(data, true); }
 
         [Fact]
-        public void J16_SaveToMediaLibraryAndCaptureScreenSaveJpegs()
+        public void SaveToMediaLibraryAndCaptureScreenSaveJpegs()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
             TextWriter console = Console.Out;

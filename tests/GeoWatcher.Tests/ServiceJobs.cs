@@ -23,7 +23,7 @@ namespace GeoWatcher.Tests
             """;
 
         [Fact]
-        public void J07_SendMailsTheTripAsKml()
+        public void SendMailsTheTripAsKml()
         {
             string screen = phone.Run(Ready + """
                 tap email trips
@@ -58,7 +58,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J08_RealTimeLegsReachTheServiceAtTheTickAndSurviveLeaving()
+        public void RealTimeLegsReachTheServiceAtTheTickAndSurviveLeaving()
         {
             phone.Run(Ready + """
                 tap record
@@ -83,7 +83,7 @@ namespace GeoWatcher.Tests
         }
 
         [Fact]
-        public void J15_AnUnhandledExceptionIsMailedAtTheNextStart()
+        public void AnUnhandledExceptionIsMailedAtTheNextStart()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", phone.Data);
             var app = new App();
