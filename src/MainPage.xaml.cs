@@ -1099,10 +1099,10 @@ namespace GeoWatcher
 
         private double ComputeTripStats(TimeSpan ts, double distance, out string DisplayTime, out double speed)
         {
-            double hrs = (double)ts.Hours;
-            double mins = (double)ts.Minutes;
+            double hrs = ts.Hours;
+            double mins = ts.Minutes;
             double min2hr = mins / 60.0;
-            double secs = (double)ts.Seconds;
+            double secs = ts.Seconds;
             double sec2hrs = secs / 60.0 / 60.0;
           
             double hrstfromstart = hrs + min2hr + sec2hrs;
@@ -1443,7 +1443,7 @@ namespace GeoWatcher
 
             da.Duration = new TimeSpan(0, 0, 0, 0, 200);
 
-            da.From = (double)Convert.ToInt32(rotate.Angle);
+            da.From = Convert.ToInt32(rotate.Angle);
             da.To = angle;
 
             Storyboard.SetTarget(da, rotate);
