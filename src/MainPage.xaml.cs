@@ -844,14 +844,14 @@ namespace GeoWatcher
             foreach (TripLegModel tlm in t.BreadCrums)
             {
                 thisLeg++;
-                GeoWatcher.WPSvc.TripLegModel_s svrTrip2 = new GeoWatcher.WPSvc.TripLegModel_s();
-                svrTrip2.altitude = tlm.Location.Altitude;
-                svrTrip2.latitude = tlm.Location.Latitude;
-                svrTrip2.longitude = tlm.Location.Longitude;
-                svrTrip2.TimeStamp = tlm.TimeStamp;
-                svrTrip2.ourDirection = tlm.ourDirection;
-                svrTrip2.speed = tlm.Location.Speed;
-                svrTrip.BreadCrums.Add(svrTrip2);
+                GeoWatcher.WPSvc.TripLegModel_s svrLeg = new GeoWatcher.WPSvc.TripLegModel_s();
+                svrLeg.altitude = tlm.Location.Altitude;
+                svrLeg.latitude = tlm.Location.Latitude;
+                svrLeg.longitude = tlm.Location.Longitude;
+                svrLeg.TimeStamp = tlm.TimeStamp;
+                svrLeg.ourDirection = tlm.ourDirection;
+                svrLeg.speed = tlm.Location.Speed;
+                svrTrip.BreadCrums.Add(svrLeg);
             }
             ComputeAllTripStats(t, out firstAndLast, out starttime, out distance);
             try
@@ -1089,8 +1089,8 @@ namespace GeoWatcher
                 }
                 else
                 {
-                    double speedStr = speedIn * 1.609344;
-                    speed = speedStr.ToString("0.0") + " KPH";
+                    double speed1 = speedIn * 1.609344;
+                    speed = speed1.ToString("0.0") + " KPH";
                     double dist1 = totalDistance * 1.609344;
                     tripDistance = dist1.ToString("0.0") + " Kilometers";
                 }
