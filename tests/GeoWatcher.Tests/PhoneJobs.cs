@@ -271,15 +271,7 @@ namespace GeoWatcher.Tests
             });
             try
             {
-                phone.Run(ServiceJobs.Ready + """
-                    tap record
-                    tap Real time tracking
-                    tap Yes
-                    tap Record Trip
-                    gps 47.6 -122.3 50 10 90 2026-12-10T10:00:00Z
-                    gps 47.61 -122.3 50 10 0 2026-12-10T10:01:00Z
-                    wait 43
-                    """);
+                phone.Run(ServiceJobs.RecordingInRealTime + "wait 43");
             }
             finally { service.Close(); }
             // sent at the first tick, failed, and sent again at the next

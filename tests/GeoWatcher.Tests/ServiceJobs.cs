@@ -22,6 +22,17 @@ namespace GeoWatcher.Tests
 
             """;
 
+        // a trip recorded in real time, with its first two legs queued
+        internal const string RecordingInRealTime = Ready + """
+            tap record
+            tap Real time tracking
+            tap Yes
+            tap Record Trip
+            gps 47.6 -122.3 50 10 90 2026-12-10T10:00:00Z
+            gps 47.61 -122.3 50 10 0 2026-12-10T10:01:00Z
+
+            """;
+
         [Fact]
         public void SendMailsTheTripAsKml()
         {
@@ -60,13 +71,7 @@ namespace GeoWatcher.Tests
         [Fact]
         public void RealTimeLegsReachTheServiceAtTheTickAndSurviveLeaving()
         {
-            phone.Run(Ready + """
-                tap record
-                tap Real time tracking
-                tap Yes
-                tap Record Trip
-                gps 47.6 -122.3 50 10 90 2026-12-10T10:00:00Z
-                gps 47.61 -122.3 50 10 0 2026-12-10T10:01:00Z
+            phone.Run(RecordingInRealTime + """
                 gps 47.62 -122.3 50 10 0 2026-12-10T10:02:00Z
                 wait 1
                 leave
